@@ -1,0 +1,9 @@
+namespace Win32Player
+{
+    /// <summary>
+    /// Empty class with no state or behavior.
+    /// </summary>
+    class Logwindows
+    {
+    }
+}
