@@ -100,6 +100,7 @@ namespace Win32Player
                 {
                     _StartUpPath = value;
                     OnPropertyChanged("StartUpPath");
+                    INIClass.IniWriteValue("Win32Player", "CurrentScriptPath", value, INIClass.GetConfigIniPath());
 
                     // Keeps each path entry's IsSelected flag in step with the chosen path.
                     // Manager must be assigned before this setter runs; the constructor assigns it
@@ -344,9 +345,9 @@ namespace Win32Player
                         },
                         () =>
                         {
-                            // Pause is enabled only while the engine reports Runing, and Resume
+                            // Pause is enabled only while the engine reports Running, and Resume
                             // only while it reports Pause. So the two are never enabled together.
-                            return IsRun && MainWindow.Instance.ViewPort.State == Win32Player.Engine.EEngineState.Runing;
+                            return IsRun && MainWindow.Instance.ViewPort.State == Win32Player.Engine.EEngineState.Running;
                         }
                     );
                 }

@@ -1,0 +1,93 @@
+// Stand-in for the native Lua game engine's viewport. It renders nothing: it shows the sizes and the script
+// path it was started with, reports the mouse position, and reports each call it receives as one log line
+// through the log callback handed to Ready.
+using System;
+using System.Text;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
+
+namespace Win32Player.Engine
+{
+    public enum EEngineState
+    {
+        None,
+        Running,
+        Pause
+    }
+
+    public class BabeViewPort : TextBlock
+    {
+        public delegate void CallbackEventSetWindowPos(int x, int y);
+
+        private static Action<string, byte[]> _onLog;
+
+        private CallbackEventSetWindowPos _setWindowPos;
+
+        public EEngineState State { get; set; }
+
+        public BabeViewPort()
+        {
+            // A transparent background makes the whole area receive mouse moves.
+            Background = Brushes.Transparent;
+        }
+
+        public void Ready(Action<string, byte[]> onLog, Action<int> onColorChange)
+        {
+            _onLog = onLog;
+        }
+
+        public void Start(int width, int height, int sWidth, int sHeight, string scriptPath)
+        {
+            State = EEngineState.Running;
+            Text = Report("Start", width, height, sWidth, sHeight, scriptPath);
+        }
+
+        public void End()
+        {
+            State = EEngineState.None;
+            Text = "";
+            Report("End");
+        }
+
+        public void Pause()
+        {
+            State = EEngineState.Pause;
+            Report("Pause");
+        }
+
+        public void Resume()
+        {
+            State = EEngineState.Running;
+            Report("Resume");
+        }
+
+        public void SetCallbackEventSetWindowPos(CallbackEventSetWindowPos callback)
+        {
+            _setWindowPos = callback;
+        }
+
+        protected override void OnMouseMove(MouseEventArgs e)
+        {
+            var position = e.GetPosition(this);
+            if (_setWindowPos != null)
+            {
+                _setWindowPos((int)position.X, (int)position.Y);
+            }
+            base.OnMouseMove(e);
+        }
+
+        /// <summary>
+        /// Sends "call(arg, ...)" as a UTF-8 log line with the tag "engine", and returns the line.
+        /// </summary>
+        internal static string Report(string call, params object[] args)
+        {
+            string line = call + "(" + string.Join(", ", args) + ")";
+            if (_onLog != null)
+            {
+                _onLog("engine", Encoding.UTF8.GetBytes(line));
+            }
+            return line;
+        }
+    }
+}
