@@ -5,7 +5,6 @@ namespace Win32Player.OutputWindow {
     public partial class LogSetWindow : Window {
         public LogSetWindow() {
             InitializeComponent();
-            this.Title = this.WindowTitle;
             this.TagTextBox.Text = this.LogTag;
             this.FilterTextBox.Text = this.LogFilter;
             this.MatchCaseCheckBox.IsChecked = this.LogMatchCase;
@@ -13,6 +12,8 @@ namespace Win32Player.OutputWindow {
         }
 
         void LogSetWindow_Loaded(object sender, RoutedEventArgs e) {
+            // The caller sets WindowTitle after construction, so it is applied here.
+            this.Title = this.WindowTitle;
             // Focus starts in the tag box so typing can begin right away.
             this.TagTextBox.Focus();
         }

@@ -1059,7 +1059,7 @@ namespace Win32Player.OutputWindow
 
         private void AddLogButton_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            Microsoft.LuaTools.ToolWindows.LogSetWindow window = new Microsoft.LuaTools.ToolWindows.LogSetWindow();
+            LogSetWindow window = new LogSetWindow();
             window.Owner = this;
             window.WindowTitle = "日志筛选";
             bool result = window.ShowDialog().Value;
