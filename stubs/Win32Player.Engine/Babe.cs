@@ -1,5 +1,5 @@
 // Stand-in for the native Lua game engine's static calls: each one is reported as a log line through
-// BabeViewPort.Report, and nothing else happens.
+// BabeViewPort.Report (the Debug calls in yellow, through BabeViewPort.ReportInYellow), and nothing else happens.
 using System.Text;
 using Win32Player.Engine;
 
@@ -32,32 +32,32 @@ namespace Babe
     {
         public static void debug_dump_rendering()
         {
-            BabeViewPort.Report("debug_dump_rendering");
+            BabeViewPort.ReportInYellow("debug_dump_rendering");
         }
 
         public static void debug_dump_anim()
         {
-            BabeViewPort.Report("debug_dump_anim");
+            BabeViewPort.ReportInYellow("debug_dump_anim");
         }
 
         public static void debug_dump_drawing()
         {
-            BabeViewPort.Report("debug_dump_drawing");
+            BabeViewPort.ReportInYellow("debug_dump_drawing");
         }
 
         public static void debug_dump_prop()
         {
-            BabeViewPort.Report("debug_dump_prop");
+            BabeViewPort.ReportInYellow("debug_dump_prop");
         }
 
         public static void debug_dump_res()
         {
-            BabeViewPort.Report("debug_dump_res");
+            BabeViewPort.ReportInYellow("debug_dump_res");
         }
 
         public static void debug_show_image_rect(bool show)
         {
-            BabeViewPort.Report("debug_show_image_rect", show);
+            BabeViewPort.ReportInYellow("debug_show_image_rect", show);
         }
     }
 }

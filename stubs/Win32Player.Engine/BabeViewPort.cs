@@ -1,6 +1,8 @@
 // Stand-in for the native Lua game engine's viewport. It renders nothing: it shows the sizes and the script
-// path it was started with, reports the mouse position, and reports each call it receives as one log line
-// through the log callback handed to Ready.
+// path it was started with in gray (readable on a black or a white background), reports the mouse position,
+// and reports each call it receives as one log line through the log callback handed to Ready. A Babe.Debug
+// call is reported in yellow: the colour callback handed to Ready gets 0xFFFF00 before its line and
+// 7 (ConsoleColor.Gray, white in the log) after it.
 using System;
 using System.Text;
 using System.Windows.Controls;
@@ -22,6 +24,8 @@ namespace Win32Player.Engine
 
         private static Action<string, byte[]> _onLog;
 
+        private static Action<int> _onColorChange;
+
         private CallbackEventSetWindowPos _setWindowPos;
 
         public EEngineState State { get; set; }
@@ -30,11 +34,13 @@ namespace Win32Player.Engine
         {
             // A transparent background makes the whole area receive mouse moves.
             Background = Brushes.Transparent;
+            Foreground = Brushes.Gray;
         }
 
         public void Ready(Action<string, byte[]> onLog, Action<int> onColorChange)
         {
             _onLog = onLog;
+            _onColorChange = onColorChange;
         }
 
         public void Start(int width, int height, int sWidth, int sHeight, string scriptPath)
@@ -88,6 +94,22 @@ namespace Win32Player.Engine
                 _onLog("engine", Encoding.UTF8.GetBytes(line));
             }
             return line;
+        }
+
+        /// <summary>
+        /// Reports the call as Report does, in yellow (0xFFFF00), and sets the colour back to 7 after it.
+        /// </summary>
+        internal static void ReportInYellow(string call, params object[] args)
+        {
+            if (_onColorChange != null)
+            {
+                _onColorChange(0xFFFF00);
+            }
+            Report(call, args);
+            if (_onColorChange != null)
+            {
+                _onColorChange((int)ConsoleColor.Gray);
+            }
         }
     }
 }
