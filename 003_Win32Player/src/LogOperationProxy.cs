@@ -2,6 +2,7 @@ using BabeEx;
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
@@ -212,7 +213,8 @@ namespace Win32Player
 		/// <summary>
 		/// File layout: Int32 RunLog id, Int32 item count, then for each item an Int32 type and its
 		/// payload. A color is an Int32. A log entry is time, tag and message as length-prefixed
-		/// strings. Time uses DateTime.ToString() in the current culture.
+		/// strings. Time uses DateTime.ToString() in the invariant culture, which the log window
+		/// parses in the same culture.
 		/// </summary>
 		void WriteLog(List<OutputOperationBase> operations, string directory)
         {
@@ -263,7 +265,7 @@ namespace Win32Player
 					else if (i.Type == EOutputOperationType.Log)
 					{
 						LogInformation info = i as LogInformation;
-						writer.Write(info.Time.ToString());
+						writer.Write(info.Time.ToString(CultureInfo.InvariantCulture));
 						writer.Write(info.Tag);
 						writer.Write(info.Message);
 					}
@@ -304,7 +306,7 @@ namespace Win32Player
 						else if (i.Type == EOutputOperationType.Log)
 						{
 							LogInformation info = i as LogInformation;
-							Client.Write(info.Time.ToString());
+							Client.Write(info.Time.ToString(CultureInfo.InvariantCulture));
 							Client.Write(info.Tag);
 							Client.Write(info.Message);
 						}
@@ -337,7 +339,7 @@ namespace Win32Player
 						else if (i.Type == EOutputOperationType.Log)
 						{
 							LogInformation info = i as LogInformation;
-							Client.Write(info.Time.ToString());
+							Client.Write(info.Time.ToString(CultureInfo.InvariantCulture));
 							Client.Write(info.Tag);
 							Client.Write(info.Message);
 						}

@@ -5,15 +5,16 @@ namespace Win32Player.OutputWindow {
     public partial class LogSetWindow : Window {
         public LogSetWindow() {
             InitializeComponent();
-            this.TagTextBox.Text = this.LogTag;
-            this.FilterTextBox.Text = this.LogFilter;
-            this.MatchCaseCheckBox.IsChecked = this.LogMatchCase;
             this.Loaded += new RoutedEventHandler(LogSetWindow_Loaded);
         }
 
         void LogSetWindow_Loaded(object sender, RoutedEventArgs e) {
-            // The caller sets WindowTitle after construction, so it is applied here.
+            // The caller sets WindowTitle and the fields after construction, so they are applied
+            // here.
             this.Title = this.WindowTitle;
+            this.TagTextBox.Text = this.LogTag;
+            this.FilterTextBox.Text = this.LogFilter;
+            this.MatchCaseCheckBox.IsChecked = this.LogMatchCase;
             // Focus starts in the tag box so typing can begin right away.
             this.TagTextBox.Focus();
         }

@@ -153,16 +153,17 @@ namespace Win32Player.OutputWindow
                             // from spinning.
                             System.Threading.Thread.Sleep(500);
                         }
-                        // Files are handled in order of their full path, which is also their name
-                        // order inside one folder, so the names decide the order in which commands
-                        // apply.
-                        foreach (var item in files.OrderBy(a => a.ToString()))
+                        // Files are handled in the order of their numbers: a shorter name first,
+                        // then by name, so temp_9 comes before temp_10. The numbers decide the
+                        // order in which commands apply.
+                        foreach (var item in files.OrderBy(a => a.Length).ThenBy(a => a))
                         {
                             path = item;
                             if (System.IO.File.Exists(path))
                             {
                                 try
                                 {
+                                    br = null;
                                     file = new FileStream(path, FileMode.Open, FileAccess.Read);
                                     br = new BinaryReader(file);
                                     // Each file starts with a 32-bit command id. The payload, if
@@ -201,10 +202,9 @@ namespace Win32Player.OutputWindow
                                                 {
                                                     LogInformation info = new LogInformation();
                                                     // Strings use BinaryReader's length-prefixed format.
-                                                    // The time string must parse with Convert.ToDateTime
-                                                    // under the current culture, or the whole file
-                                                    // fails.
-                                                    info.Time = System.Convert.ToDateTime(br.ReadString());
+                                                    // The time string is written and parsed in the
+                                                    // invariant culture.
+                                                    info.Time = System.Convert.ToDateTime(br.ReadString(), System.Globalization.CultureInfo.InvariantCulture);
                                                     info.Tag = br.ReadString();
                                                     info.Message = br.ReadString();
                                                     operations.Add(info);
@@ -227,21 +227,30 @@ namespace Win32Player.OutputWindow
                                 }
                                 catch (Exception)
                                 {
-                                    // The file stream is closed only when the reader was created.
-                                    // This frees the file so the sender can rewrite it or a later
-                                    // pass can reopen it.
+                                    // The file stream is closed only when the reader was created
+                                    // for this file. The sender had closed a file that opened, so
+                                    // one that then failed to read or run is deleted and the scan
+                                    // goes on; else it would hold back every later file.
                                     if (br != null)
                                     {
                                         br.Dispose();
                                         br.Close();
                                         file.Dispose();
                                         file.Close();
-                                        
+                                        // If the delete fails, the pause and restart below follow.
+                                        try
+                                        {
+                                            System.IO.File.Delete(path);
+                                            continue;
+                                        }
+                                        catch (Exception)
+                                        {
+                                        }
                                     }
                                     System.Threading.Thread.Sleep(500);
-                                    // On any read or parse failure the file is left in place and
-                                    // the scan restarts from the first file after a pause. A file
-                                    // that keeps failing is therefore retried on every pass.
+                                    // A file that did not open, as the sender is still writing
+                                    // it, is left in place and the scan restarts from the first
+                                    // file after a pause.
                                     break;
                                 }
                             }
@@ -292,7 +301,7 @@ namespace Win32Player.OutputWindow
                                     else if (type == EOutputOperationType.Log)
                                     {
                                         LogInformation info = new LogInformation();
-                                        info.Time = Convert.ToDateTime(_namedPipeServer.ReadString());
+                                        info.Time = Convert.ToDateTime(_namedPipeServer.ReadString(), System.Globalization.CultureInfo.InvariantCulture);
                                         info.Tag = _namedPipeServer.ReadString();
                                         info.Message = _namedPipeServer.ReadString();
                                         operations.Add(info);
@@ -751,6 +760,8 @@ namespace Win32Player.OutputWindow
                 _douubleClickTimer.Stop();
                 _douubleClickTimer.Interval = 1;
                 _douubleClickTimer.Start();
+                // Removed first, so the handler stays subscribed once however often this runs.
+                _douubleClickTimer.Tick -= new EventHandler(douubleClickTimer_Tick);
                 _douubleClickTimer.Tick += new EventHandler(douubleClickTimer_Tick);
             }
         }
@@ -1116,11 +1127,11 @@ namespace Win32Player.OutputWindow
                 {
                     int selectindex = SearchResult.ToList().IndexOf(dataGrid.SelectedItem as OutputLog);
 
-                    if (selectindex > 0)
+                    if (selectindex >= 0)
                     {
                         SearchCount = selectindex;
                     }
-                    if (SearchCount == SearchResult.Count() - 1)
+                    if (SearchCount >= SearchResult.Count() - 1)
                     {
                         SearchCount = 0;
                     }
@@ -1220,11 +1231,11 @@ namespace Win32Player.OutputWindow
                 {
                     int selectindex = SearchResult.ToList().IndexOf(dataGrid.SelectedItem as OutputLog);
 
-                    if (selectindex > 0)
+                    if (selectindex >= 0)
                     {
                         _oldVersionSearchCount = selectindex;
                     }
-                    if (_oldVersionSearchCount == SearchResult.Count() - 1)
+                    if (_oldVersionSearchCount >= SearchResult.Count() - 1)
                     {
                         _oldVersionSearchCount = 0;
                     }
