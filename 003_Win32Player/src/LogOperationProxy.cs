@@ -96,8 +96,8 @@ namespace Win32Player
 		private bool ShowWindowFlag;
 		private bool ClearLogFlag;
 		/// <summary>
-		/// Number of the next temp file. It wraps from 99999 to 0. Command files use ICount and log
-		/// batches use ICount + 2, and each write then advances ICount by one.
+		/// Number of the next temp file. It wraps from 99999 to 0. Command files and log batches
+		/// both use ICount, and each write then advances ICount by one, so no two share a number.
 		/// </summary>
 		int ICount;
 		private NamedPipeClient Client;
@@ -190,15 +190,15 @@ namespace Win32Player
 				}
 				BinaryWriter writer = new BinaryWriter(stream);
 
-				if (ShowWindowFlag)
+				// Each flag is read and reset in one step, so a request set meanwhile by the UI
+				// thread is kept for the next file.
+				if (Interlocked.Exchange(ref ShowWindowFlag, false))
 				{
 					writer.Write(Pipe_CommandId_ShowWindow);
-					ShowWindowFlag = false;
 				}
-				if(ClearLogFlag)
+				if(Interlocked.Exchange(ref ClearLogFlag, false))
 				{
 					writer.Write(Pipe_CommandId_ClearLog);
-					ClearLogFlag = false;
 				}
 				///临时文件编号递加  
 				ICount++;
@@ -228,7 +228,7 @@ namespace Win32Player
 			}
 			FileStream stream = null;
 			string path = "temp_";
-			path = Path.Combine(directory, path + (ICount + 2).ToString() + ".txt");
+			path = Path.Combine(directory, path + ICount.ToString() + ".txt");
 			//写入本进程对应IO日志的文件对象
 			if (!File.Exists(path))
 			{
@@ -238,7 +238,8 @@ namespace Win32Player
 			{
 				stream = new FileStream(path, FileMode.Open, FileAccess.ReadWrite);
 			}
-			BinaryWriter writer = new BinaryWriter(stream);
+			// The writer closes the stream also when a write throws, so a retry can reopen the file.
+			using BinaryWriter writer = new BinaryWriter(stream);
 			// An empty batch writes nothing and leaves ICount unchanged.
 			if (operations.Count > 0)
 			{
@@ -266,7 +267,9 @@ namespace Win32Player
 					{
 						LogInformation info = i as LogInformation;
 						writer.Write(info.Time.ToString(CultureInfo.InvariantCulture));
-						writer.Write(info.Tag);
+						// A null tag goes as "", as BinaryWriter throws on null and the retry
+						// would never end.
+						writer.Write(info.Tag ?? "");
 						writer.Write(info.Message);
 					}
 				}
@@ -384,14 +387,16 @@ namespace Win32Player
                                 bool waitWrite = false;
                                 do
                                 {
+                                    // A failed write is tried again after a second, under the
+                                    // same file number, so the batch is not lost.
                                     try
                                     {
 										WriteLog(operations, directory);
+                                        waitWrite = false;
                                     }
                                     catch (Exception)
                                     {
                                         waitWrite = true;
-                                        throw;
                                     }
                                     if (waitWrite)
                                     {

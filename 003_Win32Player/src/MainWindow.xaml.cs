@@ -40,7 +40,7 @@ namespace Win32Player
             ViewModel = new MainWindowViewModel();
             this.DataContext = ViewModel;
             // GetBrush is handed EngineBackground, which is null when the Resource folder was
-            // missing at startup.
+            // missing at startup; null gives the default brush.
             this.Background = GetBrush(ViewModel.Manager.EngineBackground, Brushes.White);
             Loaded += MainWindow_Loaded;
          
@@ -68,12 +68,13 @@ namespace Win32Player
             try
             {
                 string height = INIClass.IniReadValue("Win32Player", "WindowHeight", "", INIClass.GetConfigIniPath());
-                // With no saved value, the height defaults to 768 and the width to 1024. A
-                // non-numeric value throws and lands in the catch below.
-                this.Height = string.IsNullOrWhiteSpace(height) ? 768 : Convert.ToInt32(height);
+                // With no saved value, the height defaults to 768 and the width to 1024. The
+                // saved size may have a fraction. A non-numeric value throws and lands in the
+                // catch below.
+                this.Height = string.IsNullOrWhiteSpace(height) ? 768 : Convert.ToDouble(height);
 
                 string width = INIClass.IniReadValue("Win32Player", "WindowWidth", "", INIClass.GetConfigIniPath());
-                this.Width = string.IsNullOrWhiteSpace(width) ? 1024 : Convert.ToInt32(width);
+                this.Width = string.IsNullOrWhiteSpace(width) ? 1024 : Convert.ToDouble(width);
                 this.WindowState = System.Windows.WindowState.Normal;
                 // The saving handler is attached only after the saved size is applied, so
                 // restoring the size is not written back.
@@ -104,7 +105,7 @@ namespace Win32Player
             // Only upper-case hex is matched; the class also accepts commas. The pattern is not
             // anchored, so "#AARRGGBB" may appear anywhere in the string. With no match, the
             // default brush is returned.
-            Match match = Regex.Match(str, @"#(?<a>[0-9,A-F]{2})(?<r>[0-9,A-F]{2})(?<g>[0-9,A-F]{2})(?<b>[0-9,A-F]{2})");
+            Match match = Regex.Match(str ?? "", @"#(?<a>[0-9,A-F]{2})(?<r>[0-9,A-F]{2})(?<g>[0-9,A-F]{2})(?<b>[0-9,A-F]{2})");
 
             if (match.Success)
             {

@@ -552,7 +552,7 @@ namespace Win32Player
                     {
                         var effectList = new List<EffectUpItem>();
 
-                        var fileSteam = new System.IO.StreamReader(path, System.Text.Encoding.Default);
+                        using var fileSteam = new System.IO.StreamReader(path, System.Text.Encoding.Default);
                         var content = fileSteam.ReadToEnd();
 
                         // Each entry ends with '}', so splitting there gives one chunk per entry.
@@ -586,7 +586,7 @@ namespace Win32Player
                                             if (value.Length > 2)
                                             {
                                                 effectUpItem.Desc = value.Substring(value.IndexOf("\"") + 1,
-                                                    value.LastIndexOf("\"") - 2);
+                                                    value.LastIndexOf("\"") - value.IndexOf("\"") - 1);
 
                                             }
                                         }
@@ -599,7 +599,7 @@ namespace Win32Player
                                             if (value.Length > 2)
                                             {
                                                 effectUpItem.Name = value.Substring(value.IndexOf("\"") + 1,
-                                                    value.LastIndexOf("\"") - 2);
+                                                    value.LastIndexOf("\"") - value.IndexOf("\"") - 1);
                                             }
                                         }
                                     }

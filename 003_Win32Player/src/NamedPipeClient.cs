@@ -51,7 +51,7 @@ namespace Win32Player
         {
             try
             {
-                _pipeClient = new NamedPipeClientStream(".", pipeName, PipeDirection.InOut, PipeOptions.Asynchronous);
+                _pipeClient = new NamedPipeClientStream(serverName, pipeName, PipeDirection.InOut, PipeOptions.Asynchronous);
                 _pipeClient.Connect(timeout);
             }
             catch (Exception ex)

@@ -19,23 +19,11 @@ namespace Win32Player
         }
 
         /// <summary>
-        /// Deletes libEffectConfig.lua as soon as the dialog loads. After that, cancelling leaves
-        /// no effect file in the folder.
+        /// Shows the effects, all checked. libEffectConfig.lua is deleted and rewritten only when
+        /// the user confirms in Button_Click, so cancelling keeps it.
         /// </summary>
         void LoadInit(object o, EventArgs e)
         {
-            var s = Environment.CurrentDirectory;
-            var basePath = s.Substring(0, s.LastIndexOf("\\"));
-            var scriptsPath = Path.Combine(basePath, @"Resource\scripts");
-            if (Directory.Exists(scriptsPath))
-            {
-                var path = Path.Combine(scriptsPath, "libEffectConfig.lua");
-                if (File.Exists(path))
-                {
-                    File.Delete(path);
-                }
-            }
-
             // Setting IsChecked in code does not raise Click, so the items' selection is not
             // changed here.
             allCheck.IsChecked = true;
@@ -54,6 +42,10 @@ namespace Win32Player
             if (Directory.Exists(scriptsPath))
             {
                 var path = Path.Combine(scriptsPath, "libEffectConfig.lua");
+                if (File.Exists(path))
+                {
+                    File.Delete(path);
+                }
 
                 var effectList = new List<EffectUpItem>();
 
@@ -66,8 +58,9 @@ namespace Win32Player
                     }
                 }
 
-                EffectToLua(path, effectList);
+                // Set before the write, so a failed write can clear it.
                 IsReset = true;
+                EffectToLua(path, effectList);
             }
             else
             {

@@ -40,6 +40,11 @@ namespace Win32Player
 
         public void StopStartUp()
         {
+            // The stopped item is deselected, so a later SetStartUp leaves one item selected.
+            if (CurrentItem != null)
+            {
+                CurrentItem.IsSelected = false;
+            }
             CurrentItem = null;
         }
     }
