@@ -42,7 +42,7 @@ namespace Win32Player.OutputWindow
 
         private string _addTag = "";
         private string _addFilter = "";
-        private System.Windows.Forms.Timer _douubleClickTimer = new System.Windows.Forms.Timer();
+        private System.Windows.Forms.Timer _doubleClickTimer = new System.Windows.Forms.Timer();
         private bool _close = false;
         private List<OutputLog> AddLongLoginfoList;
         List<int> lis = new List<int>();
@@ -98,7 +98,7 @@ namespace Win32Player.OutputWindow
         {
             // The reader runs as a background thread so that it does not keep the process alive at
             // shutdown.
-            _receiveDataThread = new System.Threading.Thread(ReveiveDatas);
+            _receiveDataThread = new System.Threading.Thread(ReceiveDatas);
             _receiveDataThread.IsBackground = true;
             _receiveDataThread.Start();
         }
@@ -123,7 +123,7 @@ namespace Win32Player.OutputWindow
             return gb2312.GetString(utf);
         }
 
-        private void ReveiveDatas()
+        private void ReceiveDatas()
         {
             try
             {
@@ -211,7 +211,7 @@ namespace Win32Player.OutputWindow
                                                 }
                                             }
 
-                                            this.Dispatcher.Invoke(new Action(() => { LogOperatoinBatch(operations); }));
+                                            this.Dispatcher.Invoke(new Action(() => { LogOperationBatch(operations); }));
                                             break;
                                     }
                                     br.Dispose();
@@ -307,7 +307,7 @@ namespace Win32Player.OutputWindow
                                         operations.Add(info);
                                     }
                                 }
-                                this.Dispatcher.Invoke(new Action(() => { LogOperatoinBatch(operations); }));
+                                this.Dispatcher.Invoke(new Action(() => { LogOperationBatch(operations); }));
                             }
                             break;
                     }
@@ -406,7 +406,7 @@ namespace Win32Player.OutputWindow
             return m_OutputLog;
         }
 
-        public void LogOperatoinBatch(List<OutputOperationBase> items)
+        public void LogOperationBatch(List<OutputOperationBase> items)
         {
             List<OutputLog> log = new List<OutputLog>();
             foreach (var item in items)
@@ -699,9 +699,9 @@ namespace Win32Player.OutputWindow
             }
         }
 
-        private void douubleClickTimer_Tick(object sender, EventArgs e)
+        private void doubleClickTimer_Tick(object sender, EventArgs e)
         {
-            _douubleClickTimer.Stop();
+            _doubleClickTimer.Stop();
             GotoAllLog();
         }
 
@@ -709,12 +709,12 @@ namespace Win32Player.OutputWindow
         {
             // Goto works from a filtered tab only. It selects the same entry object in the AllLog
             // grid and scrolls it into view.
-            TabItem allLogTabItem = tabControl.SelectedItem as TabItem;
-            if (allLogTabItem == null)
+            TabItem selectedTabItem = tabControl.SelectedItem as TabItem;
+            if (selectedTabItem == null)
             {
                 return;
             }
-            var log = allLogTabItem.DataContext as EngineLog;
+            var log = selectedTabItem.DataContext as EngineLog;
             if(log == EngineLog.AllEngineLog)
             {
                 return;
@@ -723,8 +723,8 @@ namespace Win32Player.OutputWindow
             {
                 return;
             }
-            var logEx = log.DataGrid.SelectedItem as OutputLog;
-            if (logEx == null)
+            var selectedLog = log.DataGrid.SelectedItem as OutputLog;
+            if (selectedLog == null)
             {
                 return;
             }
@@ -742,8 +742,8 @@ namespace Win32Player.OutputWindow
                         {
                             break;
                         }
-                        EngineLog.AllEngineLog.DataGrid.SelectedItem = logEx;
-                        EngineLog.AllEngineLog.DataGrid.ScrollIntoView(logEx);
+                        EngineLog.AllEngineLog.DataGrid.SelectedItem = selectedLog;
+                        EngineLog.AllEngineLog.DataGrid.ScrollIntoView(selectedLog);
                         break;
                     }
                 }
@@ -755,14 +755,14 @@ namespace Win32Player.OutputWindow
         {
             // Goto is deferred to a 1 ms timer tick so that it runs after the grid has finished
             // its own double-click handling.
-            if (_douubleClickTimer != null)
+            if (_doubleClickTimer != null)
             {
-                _douubleClickTimer.Stop();
-                _douubleClickTimer.Interval = 1;
-                _douubleClickTimer.Start();
+                _doubleClickTimer.Stop();
+                _doubleClickTimer.Interval = 1;
+                _doubleClickTimer.Start();
                 // Removed first, so the handler stays subscribed once however often this runs.
-                _douubleClickTimer.Tick -= new EventHandler(douubleClickTimer_Tick);
-                _douubleClickTimer.Tick += new EventHandler(douubleClickTimer_Tick);
+                _doubleClickTimer.Tick -= new EventHandler(doubleClickTimer_Tick);
+                _doubleClickTimer.Tick += new EventHandler(doubleClickTimer_Tick);
             }
         }
 
@@ -907,7 +907,7 @@ namespace Win32Player.OutputWindow
             }
         }
 
-        private void AddLongLoginfo2(OutputLog OutputLog)
+        private void AddLongLoginfoByLines(OutputLog OutputLog)
         {
             // One line is split off at a time until 10 or fewer lines remain. For example, a
             // 25-line entry becomes 15 single-line entries followed by one 10-line entry.
@@ -915,11 +915,11 @@ namespace Win32Player.OutputWindow
             {
                 try
                 {
-                    int b = OutputLog.LogInfo.IndexOf('\n');
-                    OutputLog OutputLogFirst = new OutputLog(OutputLog.Time, OutputLog.Tag, OutputLog.LogInfo.Substring(0, b ), OutputLog.BkBrush, OutputLog.FontBrush);
+                    int lineEnd = OutputLog.LogInfo.IndexOf('\n');
+                    OutputLog OutputLogFirst = new OutputLog(OutputLog.Time, OutputLog.Tag, OutputLog.LogInfo.Substring(0, lineEnd ), OutputLog.BkBrush, OutputLog.FontBrush);
                     AddLongLoginfoList.Add(OutputLogFirst);
-                    OutputLog OutputLogSecond = new OutputLog(OutputLog.Time, OutputLog.Tag, OutputLog.LogInfo.Substring(b+1, OutputLog.LogInfo.Length - b-1), OutputLog.BkBrush, OutputLog.FontBrush);
-                    AddLongLoginfo2(OutputLogSecond);
+                    OutputLog OutputLogSecond = new OutputLog(OutputLog.Time, OutputLog.Tag, OutputLog.LogInfo.Substring(lineEnd+1, OutputLog.LogInfo.Length - lineEnd-1), OutputLog.BkBrush, OutputLog.FontBrush);
+                    AddLongLoginfoByLines(OutputLogSecond);
                 }
                 catch(Exception ex)
                 {
@@ -947,10 +947,10 @@ namespace Win32Player.OutputWindow
                     if (AddLongLoginfoList.Count > 0)
                     {
                         outputLogList.RemoveAt(i);
-                        foreach (var aaa in AddLongLoginfoList)
+                        foreach (var piece in AddLongLoginfoList)
                         {
-                            outputLogList.Insert(i, aaa);
-                            if (aaa != AddLongLoginfoList.Last())
+                            outputLogList.Insert(i, piece);
+                            if (piece != AddLongLoginfoList.Last())
                             {
                                 i = i + 1;
                             }
@@ -966,14 +966,14 @@ namespace Win32Player.OutputWindow
                 if (outputLogList[j].LogInfo.Split(new char[] { '\n' }).Count() > 20)
                 {
                     AddLongLoginfoList = new List<OutputLog>();
-                    AddLongLoginfo2(outputLogList[j]);
+                    AddLongLoginfoByLines(outputLogList[j]);
                     if (AddLongLoginfoList.Count > 0)
                     {
                         outputLogList.RemoveAt(j);
-                        foreach (var aaa in AddLongLoginfoList)
+                        foreach (var piece in AddLongLoginfoList)
                         {
-                            outputLogList.Insert(j, aaa);
-                            if (aaa != AddLongLoginfoList.Last())
+                            outputLogList.Insert(j, piece);
+                            if (piece != AddLongLoginfoList.Last())
                             {
                                 j = j + 1;
                             }
@@ -986,10 +986,10 @@ namespace Win32Player.OutputWindow
             // auto-scroll and tag settings.
             EngineLog.OnLog(outputLogList, _outputWindowViewModel.Filters.AutoScroll, _outputWindowViewModel.Filters.ShowTags);
 
-            System.Windows.Controls.DataGrid datagriActive = tabControl.SelectedContent as System.Windows.Controls.DataGrid;
+            System.Windows.Controls.DataGrid activeDataGrid = tabControl.SelectedContent as System.Windows.Controls.DataGrid;
 
             // Only the visible tab's grid is refreshed. Hidden tabs update when they are shown.
-            datagriActive?.Refresh();
+            activeDataGrid?.Refresh();
         }
 
         private void Clear()
@@ -1001,11 +1001,11 @@ namespace Win32Player.OutputWindow
         {
             try
             {
-                System.Windows.Controls.DataGrid datagri = tabControl.SelectedContent as System.Windows.Controls.DataGrid;
-                if (datagri != null)
+                System.Windows.Controls.DataGrid dataGrid = tabControl.SelectedContent as System.Windows.Controls.DataGrid;
+                if (dataGrid != null)
                 {
                     StringBuilder sBuilder = new StringBuilder();
-                    foreach (var item in datagri.SelectedItems)
+                    foreach (var item in dataGrid.SelectedItems)
                     {
                         OutputLog log = item as OutputLog;
                         // Each selected row is copied in its GetLog() text form, in selection
@@ -1026,11 +1026,11 @@ namespace Win32Player.OutputWindow
             try
             {
                 // The old page copies from its own grid, whatever tab is selected.
-                System.Windows.Controls.DataGrid datagri = EngineLog.OldVersionSearchLog.DataGrid;
-                if (datagri != null)
+                System.Windows.Controls.DataGrid dataGrid = EngineLog.OldVersionSearchLog.DataGrid;
+                if (dataGrid != null)
                 {
                     StringBuilder sBuilder = new StringBuilder();
-                    foreach (var item in datagri.SelectedItems)
+                    foreach (var item in dataGrid.SelectedItems)
                     {
                         OutputLog log = item as OutputLog;
                         sBuilder.Append(log.GetLog());
@@ -1101,37 +1101,37 @@ namespace Win32Player.OutputWindow
             }
             _outputWindowViewModel.SearchText = tbKey.Text;
 
-            TabItem allLogTabItem = tabControl.SelectedItem as TabItem;
-            if (allLogTabItem == null)
+            TabItem selectedTabItem = tabControl.SelectedItem as TabItem;
+            if (selectedTabItem == null)
             {
                 return;
             }
-            var logEx = allLogTabItem.DataContext as EngineLog;
-            if (logEx == null)
+            var engineLog = selectedTabItem.DataContext as EngineLog;
+            if (engineLog == null)
             {
                 return;
             }
-            System.Windows.Controls.DataGrid dataGrid = allLogTabItem.Content as System.Windows.Controls.DataGrid;
+            System.Windows.Controls.DataGrid dataGrid = selectedTabItem.Content as System.Windows.Controls.DataGrid;
 
-            IEnumerable<OutputLog> SearchResult =null;
+            IEnumerable<OutputLog> searchResult =null;
 
             // A match is a case-insensitive substring of the row written as time, tab, tag, tab,
             // message. A key that spans the tab between fields can also match.
-            SearchResult = logEx.LogCollection.Where(r => ((r.Time + "\t" + r.Tag + "\t" + r.LogInfo + "\n").IndexOf(tbKey.Text, StringComparison.OrdinalIgnoreCase) != -1));
+            searchResult = engineLog.LogCollection.Where(r => ((r.Time + "\t" + r.Tag + "\t" + r.LogInfo + "\n").IndexOf(tbKey.Text, StringComparison.OrdinalIgnoreCase) != -1));
 
             // Each click moves to the match after the selected row and wraps to the first after
             // the last. With no selection it starts at the first match.
-            if (SearchResult.Count() > 0)
+            if (searchResult.Count() > 0)
             {
                 if (dataGrid.SelectedIndex > -1)
                 {
-                    int selectindex = SearchResult.ToList().IndexOf(dataGrid.SelectedItem as OutputLog);
+                    int selectindex = searchResult.ToList().IndexOf(dataGrid.SelectedItem as OutputLog);
 
                     if (selectindex >= 0)
                     {
                         SearchCount = selectindex;
                     }
-                    if (SearchCount >= SearchResult.Count() - 1)
+                    if (SearchCount >= searchResult.Count() - 1)
                     {
                         SearchCount = 0;
                     }
@@ -1144,12 +1144,12 @@ namespace Win32Player.OutputWindow
                 {
                     SearchCount = 0;
                 }
-                OutputLog ss = SearchResult.ToList()[SearchCount];
+                OutputLog found = searchResult.ToList()[SearchCount];
 
-                int indexx = logEx.LogCollection.ToList().IndexOf(ss);
-                if (indexx < logEx.LogCollection.Count)
+                int foundIndex = engineLog.LogCollection.ToList().IndexOf(found);
+                if (foundIndex < engineLog.LogCollection.Count)
                 {
-                    dataGrid.SelectedIndex = indexx;
+                    dataGrid.SelectedIndex = foundIndex;
                     dataGrid.ScrollIntoView(dataGrid.SelectedItem);
                 }
             }
@@ -1219,23 +1219,23 @@ namespace Win32Player.OutputWindow
             {
                 return;
             }
-            IEnumerable<OutputLog> SearchResult = null;
+            IEnumerable<OutputLog> searchResult = null;
 
             // The old page always searches the one OldVersionSearchLog collection, whatever tab is
             // selected on the new page.
-            SearchResult = EngineLog.OldVersionSearchLog.LogCollection.Where(r => ((r.Time + "\t" + r.Tag + "\t" + r.LogInfo + "\n").IndexOf(OldVersionLogSearchTxt.Text, StringComparison.OrdinalIgnoreCase) != -1));
+            searchResult = EngineLog.OldVersionSearchLog.LogCollection.Where(r => ((r.Time + "\t" + r.Tag + "\t" + r.LogInfo + "\n").IndexOf(OldVersionLogSearchTxt.Text, StringComparison.OrdinalIgnoreCase) != -1));
 
-            if (SearchResult.Count() > 0)
+            if (searchResult.Count() > 0)
             {
                 if (dataGrid.SelectedIndex > -1)
                 {
-                    int selectindex = SearchResult.ToList().IndexOf(dataGrid.SelectedItem as OutputLog);
+                    int selectindex = searchResult.ToList().IndexOf(dataGrid.SelectedItem as OutputLog);
 
                     if (selectindex >= 0)
                     {
                         _oldVersionSearchCount = selectindex;
                     }
-                    if (_oldVersionSearchCount >= SearchResult.Count() - 1)
+                    if (_oldVersionSearchCount >= searchResult.Count() - 1)
                     {
                         _oldVersionSearchCount = 0;
                     }
@@ -1248,12 +1248,12 @@ namespace Win32Player.OutputWindow
                 {
                     _oldVersionSearchCount = 0;
                 }
-                OutputLog ss = SearchResult.ToList()[_oldVersionSearchCount];
+                OutputLog found = searchResult.ToList()[_oldVersionSearchCount];
 
-                int indexx = EngineLog.OldVersionSearchLog.LogCollection.ToList().IndexOf(ss);
-                if (indexx < EngineLog.OldVersionSearchLog.LogCollection.Count)
+                int foundIndex = EngineLog.OldVersionSearchLog.LogCollection.ToList().IndexOf(found);
+                if (foundIndex < EngineLog.OldVersionSearchLog.LogCollection.Count)
                 {
-                    dataGrid.SelectedIndex = indexx;
+                    dataGrid.SelectedIndex = foundIndex;
                     dataGrid.ScrollIntoView(dataGrid.SelectedItem);
                 }
             }
