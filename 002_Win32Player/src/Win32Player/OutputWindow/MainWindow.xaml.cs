@@ -169,7 +169,7 @@ namespace Win32Player.OutputWindow
                                     // Each file starts with a 32-bit command id. The payload, if
                                     // any, follows in BinaryReader format. An id with no matching
                                     // case is read and then deleted without effect.
-                                    int commandId = System.Convert.ToInt32(br.ReadInt32());
+                                    int commandId = br.ReadInt32();
                                     switch (commandId)
                                     {
                                         case Pipe_CommandId_ShowWindow:
@@ -186,16 +186,15 @@ namespace Win32Player.OutputWindow
                                             // The RunLog payload is a 32-bit operation count
                                             // followed by that many operations. Each operation
                                             // starts with its own 32-bit type id.
-                                            int count = System.Convert.ToInt32(br.ReadInt32());
+                                            int count = br.ReadInt32();
 
                                             for (int i = 0; i < count; ++i)
                                             {
-                                                int type1 = System.Convert.ToInt32(br.ReadInt32());
-                                                EOutputOperationType type = (EOutputOperationType)type1;
+                                                EOutputOperationType type = (EOutputOperationType)br.ReadInt32();
                                                 if (type == EOutputOperationType.ChangeColor)
                                                 {
                                                     ChangeColorInformation colorInfo = new ChangeColorInformation();
-                                                    colorInfo.Color = System.Convert.ToInt32(br.ReadInt32());
+                                                    colorInfo.Color = br.ReadInt32();
                                                     operations.Add(colorInfo);
                                                 }
                                                 else if (type == EOutputOperationType.Log)
@@ -290,8 +289,7 @@ namespace Win32Player.OutputWindow
 
                                 for (int i = 0; i < count; ++i)
                                 {
-                                    var tb = _namedPipeServer.ReadInt32();
-                                    EOutputOperationType type = (EOutputOperationType)tb;
+                                    EOutputOperationType type = (EOutputOperationType)_namedPipeServer.ReadInt32();
                                     if (type == EOutputOperationType.ChangeColor)
                                     {
                                         ChangeColorInformation colorInfo = new ChangeColorInformation();
@@ -402,8 +400,7 @@ namespace Win32Player.OutputWindow
             // Every tag seen is registered with the filters.
             _outputWindowViewModel.Filters.Add(log.Tag);
 
-            OutputLog m_OutputLog = new OutputLog(log.Time.ToString(), log.Tag, log.Message, bkBrush, fontBrush);
-            return m_OutputLog;
+            return new OutputLog(log.Time.ToString(), log.Tag, log.Message, bkBrush, fontBrush);
         }
 
         public void LogOperationBatch(List<OutputOperationBase> items)
@@ -1113,11 +1110,9 @@ namespace Win32Player.OutputWindow
             }
             System.Windows.Controls.DataGrid dataGrid = selectedTabItem.Content as System.Windows.Controls.DataGrid;
 
-            IEnumerable<OutputLog> searchResult =null;
-
             // A match is a case-insensitive substring of the row written as time, tab, tag, tab,
             // message. A key that spans the tab between fields can also match.
-            searchResult = engineLog.LogCollection.Where(r => ((r.Time + "\t" + r.Tag + "\t" + r.LogInfo + "\n").IndexOf(tbKey.Text, StringComparison.OrdinalIgnoreCase) != -1));
+            IEnumerable<OutputLog> searchResult = engineLog.LogCollection.Where(r => ((r.Time + "\t" + r.Tag + "\t" + r.LogInfo + "\n").IndexOf(tbKey.Text, StringComparison.OrdinalIgnoreCase) != -1));
 
             // Each click moves to the match after the selected row and wraps to the first after
             // the last. With no selection it starts at the first match.
@@ -1219,11 +1214,9 @@ namespace Win32Player.OutputWindow
             {
                 return;
             }
-            IEnumerable<OutputLog> searchResult = null;
-
             // The old page always searches the one OldVersionSearchLog collection, whatever tab is
             // selected on the new page.
-            searchResult = EngineLog.OldVersionSearchLog.LogCollection.Where(r => ((r.Time + "\t" + r.Tag + "\t" + r.LogInfo + "\n").IndexOf(OldVersionLogSearchTxt.Text, StringComparison.OrdinalIgnoreCase) != -1));
+            IEnumerable<OutputLog> searchResult = EngineLog.OldVersionSearchLog.LogCollection.Where(r => ((r.Time + "\t" + r.Tag + "\t" + r.LogInfo + "\n").IndexOf(OldVersionLogSearchTxt.Text, StringComparison.OrdinalIgnoreCase) != -1));
 
             if (searchResult.Count() > 0)
             {

@@ -38,7 +38,7 @@ namespace Win32Player.OutputWindow {
             // The tag comparison uses the current culture, while the filter below uses ordinal
             // comparison.
             if (!string.IsNullOrEmpty(this.Tag) && string.Compare(this.Tag, logTag, !MatchCase) != 0) {
-                return false; ;
+                return false;
             }
             if (string.IsNullOrEmpty(this.Filter)) {
                 return true;

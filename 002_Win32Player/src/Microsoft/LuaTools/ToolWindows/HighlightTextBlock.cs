@@ -251,7 +251,7 @@ namespace Microsoft.LuaTools.ToolWindows {
                 if (foundOffset >= 0) {
                     // The native offset is relative to pSource + startAt, so startAt is added
                     // back: startAt 10 with native 3 gives 13.
-                    return new FindNLSStringResult(foundOffset + startAt, (int)foundLength);
+                    return new FindNLSStringResult(foundOffset + startAt, foundLength);
                 } else {
                     return null;
                 }
