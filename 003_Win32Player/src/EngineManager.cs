@@ -289,7 +289,7 @@ namespace Win32Player
                     _Start = new Common.RelayCommand<EngineStartUpItem>((item) =>
                     {
                         // This instance is used and the command parameter is ignored.
-                        MainWindow.Instance.ViewModel.StartUpStartUpEngine(this);
+                        MainWindow.Instance.ViewModel.StartUpEngineByItem(this);
 
 
                     });

@@ -84,19 +84,19 @@ namespace Win32Player
             // nothing if the folder already exists.
             if (!Directory.Exists(filePath))
             {
-                string iniFillike = "";
+                string iniFolder = "";
 
-                var arry = filePath.Split(new char[] { Path.DirectorySeparatorChar });
-                foreach (var item in arry)
+                var segments = filePath.Split(new char[] { Path.DirectorySeparatorChar });
+                foreach (var item in segments)
                 {
-                    if (item == arry.Last())
+                    if (item == segments.Last())
                         break;
 
-                    iniFillike += item + Path.DirectorySeparatorChar;
+                    iniFolder += item + Path.DirectorySeparatorChar;
                 }
-                if (iniFillike != "")
+                if (iniFolder != "")
                 {
-                    Directory.CreateDirectory(iniFillike);
+                    Directory.CreateDirectory(iniFolder);
                 }
             }
 
@@ -120,19 +120,19 @@ namespace Win32Player
         {
             if (!Directory.Exists(filePath))
             {
-                string iniFilLike = "";
+                string iniFolder = "";
 
-                var arry = filePath.Split(new char[] { Path.DirectorySeparatorChar });
-                foreach (var item in arry)
+                var segments = filePath.Split(new char[] { Path.DirectorySeparatorChar });
+                foreach (var item in segments)
                 {
-                    if (item == arry.Last())
+                    if (item == segments.Last())
                         break;
 
-                    iniFilLike += item + Path.DirectorySeparatorChar;
+                    iniFolder += item + Path.DirectorySeparatorChar;
                 }
-                if (iniFilLike != "")
+                if (iniFolder != "")
                 {
-                    Directory.CreateDirectory(iniFilLike);
+                    Directory.CreateDirectory(iniFolder);
                 }
             }
             if (!File.Exists(filePath))

@@ -288,7 +288,7 @@ namespace Win32Player
 		/// Same record layout as WriteLog, but sent through the pipe client and without the Gray
 		/// remapping. The lock keeps records from different threads from interleaving.
 		/// </summary>
-		void WriteOprationsLog(List<OutputOperationBase> operations)
+		void WriteOperationsLog(List<OutputOperationBase> operations)
 		{
 			if (this.Client != null)
 			{
@@ -322,7 +322,7 @@ namespace Win32Player
 		/// Drains the whole queue but writes only the item payloads, with no command id, count or
 		/// type.
 		/// </summary>
-		void WriteOprationsLog()
+		void WriteOperationsLog()
 		{
 			if (this.Client != null)
 			{
@@ -435,11 +435,11 @@ namespace Win32Player
             }
             else
             {
-                string intVvalueStr = INIClass.IniReadValue("Win32Player", "CurrentProcessMaxId", "", INIClass.GetConfigIniPath());
+                string intValueStr = INIClass.IniReadValue("Win32Player", "CurrentProcessMaxId", "", INIClass.GetConfigIniPath());
                 int intValue = 0;
-                if (!String.IsNullOrEmpty(intVvalueStr))
+                if (!String.IsNullOrEmpty(intValueStr))
                 {
-                    intValue = Convert.ToInt32(intVvalueStr);
+                    intValue = Convert.ToInt32(intValueStr);
                 }
                 int value = intValue + 1;
                 INIClass.IniWriteValue("Win32Player", "CurrentProcessMaxId", value.ToString(), INIClass.GetConfigIniPath());

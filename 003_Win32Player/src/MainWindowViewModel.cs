@@ -552,8 +552,8 @@ namespace Win32Player
                     {
                         var effectList = new List<EffectUpItem>();
 
-                        using var fileSteam = new System.IO.StreamReader(path, System.Text.Encoding.Default);
-                        var content = fileSteam.ReadToEnd();
+                        using var reader = new System.IO.StreamReader(path, System.Text.Encoding.Default);
+                        var content = reader.ReadToEnd();
 
                         // Each entry ends with '}', so splitting there gives one chunk per entry.
                         // Trailing text without '=' is dropped.
@@ -609,8 +609,8 @@ namespace Win32Player
                                 effectList.Add(effectUpItem);
                             }
                         }
-                        fileSteam.Close();
-                        fileSteam.Dispose();
+                        reader.Close();
+                        reader.Dispose();
                         return effectList;
                     }
                     return null;
@@ -732,7 +732,7 @@ namespace Win32Player
             IsRun = true;
         }
 
-        internal void StartUpStartUpEngine(EngineStartUpItem engineStartUpItem)
+        internal void StartUpEngineByItem(EngineStartUpItem engineStartUpItem)
         {
             CurrentStartUpInformation.SetStartUp(engineStartUpItem);
             IsRun = true;
@@ -786,15 +786,15 @@ namespace Win32Player
                         // The flag is stored as the text "true" or "false". Anything else,
                         // including a missing key, counts as false, so the first toggle turns it
                         // on.
-                        var bOpen = INIClass.IniReadValue("Win32Player", "Engine_show_image_rect", "", INIClass.GetConfigIniPath());
+                        var openText = INIClass.IniReadValue("Win32Player", "Engine_show_image_rect", "", INIClass.GetConfigIniPath());
 
-                        var bo = bOpen == "true" ? true : false;
+                        var open = openText == "true" ? true : false;
 
-                        bo = !bo;
+                        open = !open;
 
-                        INIClass.IniWriteValue("Win32Player", "Engine_show_image_rect", bo ? "true" : "false", INIClass.GetConfigIniPath());
+                        INIClass.IniWriteValue("Win32Player", "Engine_show_image_rect", open ? "true" : "false", INIClass.GetConfigIniPath());
 
-                        Babe.Debug.debug_show_image_rect(bo);
+                        Babe.Debug.debug_show_image_rect(open);
                     }
                     break;
             }

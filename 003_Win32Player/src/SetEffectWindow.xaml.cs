@@ -20,7 +20,7 @@ namespace Win32Player
 
         /// <summary>
         /// Shows the effects, all checked. libEffectConfig.lua is deleted and rewritten only when
-        /// the user confirms in Button_Click, so cancelling keeps it.
+        /// the user confirms in OK_Click, so cancelling keeps it.
         /// </summary>
         void LoadInit(object o, EventArgs e)
         {
@@ -34,7 +34,7 @@ namespace Win32Player
 
         public bool IsReset { get; private set; }
   
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void OK_Click(object sender, RoutedEventArgs e)
         {
             var s = Environment.CurrentDirectory;
             var basePath = s.Substring(0, s.LastIndexOf("\\"));
@@ -119,7 +119,7 @@ namespace Win32Player
             }
         }
 
-        private void Button_Click_1(object sender, RoutedEventArgs e)
+        private void Cancel_Click(object sender, RoutedEventArgs e)
         {
             IsReset = false;
             this.DialogResult = true;
@@ -129,7 +129,7 @@ namespace Win32Player
         /// Bound to Click, so this runs only on user clicks. It copies the box's state to every
         /// item.
         /// </summary>
-        private void CheckBox_Checked(object sender, RoutedEventArgs e)
+        private void allCheck_Click(object sender, RoutedEventArgs e)
         {
             if (allCheck.IsChecked.Value)
             {
