@@ -158,9 +158,7 @@ namespace Win32Player
         {
             string configName = "win32playerconfig.ini";
 
-            var iniPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), SettingFolder, configName);
-
-            return iniPath;
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), SettingFolder, configName);
         }
     }
 

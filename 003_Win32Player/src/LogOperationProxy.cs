@@ -116,7 +116,6 @@ namespace Win32Player
                     this.PortNumber = this.GetPortNumber();
                     CurrentProcessId = Process.GetCurrentProcess().Id;
                     LogProcess = Process.Start(LogExecuteFileName, string.Format(ProcessStartArgument, PortNumber, CurrentProcessId));
-                    string LogName = "Log" + CurrentProcessId.ToString();
 					Client = new NamedPipeClient();
                     IsStart = true;
                     Task.Factory.StartNew(Run, TaskCreationOptions.LongRunning);
@@ -177,8 +176,7 @@ namespace Win32Player
 					Directory.CreateDirectory(directory);
 				}
 				FileStream stream = null;
-				string path = "temp_";
-				path = Path.Combine(directory, path + ICount.ToString() + ".txt");
+				string path = Path.Combine(directory, "temp_" + ICount.ToString() + ".txt");
 				//写入本进程对应IO日志的文件对象
 				if (!File.Exists(path))
 				{
@@ -227,8 +225,7 @@ namespace Win32Player
 				Directory.CreateDirectory(directory);
 			}
 			FileStream stream = null;
-			string path = "temp_";
-			path = Path.Combine(directory, path + ICount.ToString() + ".txt");
+			string path = Path.Combine(directory, "temp_" + ICount.ToString() + ".txt");
 			//写入本进程对应IO日志的文件对象
 			if (!File.Exists(path))
 			{

@@ -62,7 +62,7 @@ namespace Win32Player
             // The command-line start runs before the saved window size is applied.
             if (App.StartUpHeight > 0 && App.StartUpWidth > 0)
             {
-                (this.DataContext as MainWindowViewModel).StartUpEngineByCommandLine(App.StartUpWidth, App.StartUpHeight);
+                ViewModel.StartUpEngineByCommandLine(App.StartUpWidth, App.StartUpHeight);
             }
 
             try
@@ -194,9 +194,8 @@ namespace Win32Player
 
             // For Alt combinations WPF reports Key.System, so the real key is read from SystemKey.
             Key keyValue = e.Key == Key.System ? e.SystemKey : e.Key;
-            System.Windows.Forms.Keys vsKey = (System.Windows.Forms.Keys)KeyInterop.VirtualKeyFromKey(keyValue);
             // This is sent on key release, even though the engine call is KeyDown.
-            Babe.Engine.KeyDown(Convert.ToInt32(vsKey));
+            Babe.Engine.KeyDown(KeyInterop.VirtualKeyFromKey(keyValue));
             base.OnPreviewKeyUp(e);
         }
 

@@ -180,19 +180,17 @@ namespace Win32Player
                     // Ends the current session first, so Start never runs on top of a live one.
                     MainWindow.Instance.ViewPort.End();
 
-                    var engineStartUpItem = CurrentStartUpInformation;
-
                     // Command-line starts pass the same width and height for both pairs of
                     // arguments. Preset starts pass Width/Height and SWidth/SHeight separately.
-                    if (engineStartUpItem.IsCommandLine)
+                    if (CurrentStartUpInformation.IsCommandLine)
                     {
                         StartUpTitle += " - 命令行";
 
                         MainWindow.Instance.ViewPort.Start(
-                            engineStartUpItem.CommandLineWidth,
-                            engineStartUpItem.CommandLineHeight,
-                            engineStartUpItem.CommandLineWidth,
-                            engineStartUpItem.CommandLineHeight, StartUpPath);
+                            CurrentStartUpInformation.CommandLineWidth,
+                            CurrentStartUpInformation.CommandLineHeight,
+                            CurrentStartUpInformation.CommandLineWidth,
+                            CurrentStartUpInformation.CommandLineHeight, StartUpPath);
                     }
                     else
                     {
@@ -788,7 +786,7 @@ namespace Win32Player
                         // on.
                         var openText = INIClass.IniReadValue("Win32Player", "Engine_show_image_rect", "", INIClass.GetConfigIniPath());
 
-                        var open = openText == "true" ? true : false;
+                        var open = openText == "true";
 
                         open = !open;
 

@@ -119,8 +119,7 @@ namespace Win32Player
         {
             // Mirrors Write(string): reads the bool flag first, then the string only if the flag
             // is true.
-            var b = _binaryReader.ReadBoolean();
-            if (b)
+            if (_binaryReader.ReadBoolean())
             {
 
                 return _binaryReader.ReadString();

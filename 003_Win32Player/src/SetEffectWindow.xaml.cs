@@ -81,8 +81,7 @@ namespace Win32Player
         {
             try
             {
-                FileStream fileStream;
-                fileStream = new FileStream(luaPath, FileMode.Create, FileAccess.ReadWrite);
+                FileStream fileStream = new FileStream(luaPath, FileMode.Create, FileAccess.ReadWrite);
                 if (fileStream != null)
                 {
                     UTF8Encoding ut = new UTF8Encoding(false);
