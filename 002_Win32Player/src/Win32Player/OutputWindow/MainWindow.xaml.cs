@@ -130,23 +130,23 @@ namespace Win32Player.OutputWindow
                 // Commands arrive as files in a folder named after the parent process id under the
                 // user's Documents folder. This loop polls that folder for the whole life of the
                 // window and never returns on its own.
-                string exedir = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), "BabeluaTemp" + App.ParentProcessId);
+                string tempDirectory = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), "BabeluaTemp" + App.ParentProcessId);
                 int index = 0;
                 FileStream file = null;
                 BinaryReader br = null;
                 string path = "";
                 while (true)
                 {
-                    if (!System.IO.Directory.Exists(exedir))
+                    if (!System.IO.Directory.Exists(tempDirectory))
                     {
                         // The sender may not have created the folder yet, so this waits a second
                         // and checks again.
                         System.Threading.Thread.Sleep(1000); continue;
                     }
 
-                    if (System.IO.Directory.Exists(exedir))
+                    if (System.IO.Directory.Exists(tempDirectory))
                     {
-                        var files = System.IO.Directory.GetFiles(exedir, "*.txt");
+                        var files = System.IO.Directory.GetFiles(tempDirectory, "*.txt");
                         if (files.Count() == 0)
                         {
                             // With no files there is nothing to do, so this pause keeps the loop
@@ -821,12 +821,12 @@ namespace Win32Player.OutputWindow
             }
             searchBinding.ElementName = "root";
             factory.SetBinding(HighlightTextBlock.HighlightTextProperty, searchBinding);
-            System.Windows.Data.Binding myBinding = new System.Windows.Data.Binding();
+            System.Windows.Data.Binding fontSizeBinding = new System.Windows.Data.Binding();
             // Font size and family follow the view model, so the sliders resize every grid at
             // once.
-            myBinding.Path = new PropertyPath("DataContext.LogFontSize");
-            myBinding.ElementName = "root";
-            factory.SetBinding(System.Windows.Controls.TextBlock.FontSizeProperty, myBinding);
+            fontSizeBinding.Path = new PropertyPath("DataContext.LogFontSize");
+            fontSizeBinding.ElementName = "root";
+            factory.SetBinding(System.Windows.Controls.TextBlock.FontSizeProperty, fontSizeBinding);
             System.Windows.Data.Binding fontFamilyBinding = new System.Windows.Data.Binding();
             fontFamilyBinding.Path = new PropertyPath("DataContext.LogFontFamily");
             fontFamilyBinding.ElementName = "root";
